@@ -226,7 +226,7 @@ namespace ImprovedTames
             Message(player, message);
         }
 
-        private static void CollectFollowers(Player player, List<Character> result)
+        internal static void CollectFollowers(Player player, List<Character> result)
         {
             result.Clear();
 
@@ -308,7 +308,7 @@ namespace ImprovedTames
             player.Message(MessageHud.MessageType.Center, text);
         }
 
-        private static void LogDebug(string text)
+        internal static void LogDebug(string text)
         {
             if (ImprovedTamesConfig.DebugLogging.Value)
             {
