@@ -326,7 +326,7 @@ public class MonsterAI : BaseAI
         }
         else if (m_follow != null)
         {
-            MoveTo(dt, m_follow.transform.position, 3f, Vector3.Distance(m_follow.transform.position, transform.position) > 10f);
+            MoveTo(dt, m_follow.transform.position, 3f, Vector3.Distance(m_follow.transform.position, transform.position) > 5f);
         }
         else
         {
