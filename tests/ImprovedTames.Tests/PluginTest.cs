@@ -44,7 +44,6 @@ namespace ImprovedTames.Tests
             Stop();
             Engine.Clear();
             ZNet.LocalId = 1;
-            Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
         }
     }
 }
