@@ -27,7 +27,7 @@ while ((line = Console.ReadLine()) != null)
     {
         Run(words);
     }
-    catch (Exception e) when (e is IndexOutOfRangeException or FormatException or ArgumentException or NullReferenceException)
+    catch (Exception e)
     {
         Console.WriteLine($"Can't do \"{line}\": {e.Message}");
     }
@@ -53,12 +53,9 @@ void Run(string[] words)
         case "use":
             Find(words[1]).GetComponent<Tameable>().Interact(player, false, words.Contains("alt"));
             break;
-        case "ride" when words.Contains("item"):
-            Tameable tame = Find(words[1]).GetComponent<Tameable>();
-            tame.UseItem(player, tame.m_saddleItem.m_itemData);
-            break;
         case "ride":
-            Find(words[1]).GetComponent<Sadle>().Interact(player, false, false);
+            Tameable tame = Find(words[1]).GetComponent<Tameable>();
+            _ = words.Contains("item") ? tame.UseItem(player, tame.m_saddleItem.m_itemData) : tame.GetComponent<Sadle>().Interact(player, false, false);
             break;
         case "move":
             player.m_walkTarget = new Vector3(Number(words[1]), player.transform.position.y, Number(words[2]));
@@ -91,9 +88,8 @@ void Describe(Character character)
 {
     ZDO zdo = character.GetComponent<ZNetView>().GetZDO();
     MonsterAI ai = character.GetComponent<MonsterAI>();
-    string tame = ai == null ? "player" : $"{(character.IsTamed() ? "tame" : "wild")}, owner {TameState.GetOwner(zdo)}, mode {TameState.GetMode(zdo)}, "
-        + $"follows {ai.GetFollowTarget()?.name}, enemy {ai.GetTargetCreature()?.name}";
-    Console.WriteLine($"{character.name} at {character.transform.position}: {tame}");
+    Console.WriteLine($"{character.name} at {character.transform.position}: " + (ai == null ? "player" : $"{(character.IsTamed() ? "tame" : "wild")}, "
+        + $"owner {TameState.GetOwner(zdo)}, mode {TameState.GetMode(zdo)}, follows {ai.GetFollowTarget()?.name}, enemy {ai.GetTargetCreature()?.name}"));
 }
 
 Character Find(string name)

@@ -14,13 +14,9 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            GameObject gameObject = obj as GameObject;
-            foreach (Component component in gameObject != null ? gameObject.m_components.ToList() : new List<Component> { (Component)obj })
-            {
-                Engine.Call(component, "OnDestroy");
-                component.gameObject.m_components.Remove(component);
-            }
-
+            GameObject gameObject = (GameObject)obj;
+            gameObject.m_components.ForEach(component => Engine.Call(component, "OnDestroy"));
+            gameObject.m_components.Clear();
             Engine.Objects.Remove(gameObject);
         }
     }
@@ -104,9 +100,6 @@ namespace UnityEngine
     public class Transform : Component
     {
         public Vector3 position;
-        public Vector3 forward = new Vector3(0f, 0f, 1f);
-
-        public void LookAt(Vector3 point) => forward = (point - position).normalized;
     }
 
     /// <summary>The engine's player loop: one Step is one frame.</summary>
@@ -159,8 +152,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, LeftShift, LeftControl, LeftAlt, Space, Tab
+        None, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, LeftShift, LeftControl, LeftAlt
     }
 
     public static class Mathf

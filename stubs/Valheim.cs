@@ -1,6 +1,4 @@
-// Stand-in for Valheim, the host game: the classes and members the mod names, with just enough world
-// for its jobs. Players walk and teleport, creatures follow, pick enemies and idle about their patrol
-// point, RPCs are delivered to the client that owns the object, and messages are printed.
+// Stand-in for Valheim, the host game: the members the mod names, with just enough world for its jobs.
 // Methods that the mod patches are NoInlining so that Harmony's patches take.
 using System;
 using System.Collections.Generic;
@@ -16,16 +14,10 @@ public static class ZNet
 
 public struct ZDOID
 {
-    private readonly long _userId;
-    private readonly uint _id;
+    public long m_userID;
+    public uint m_id;
 
-    public ZDOID(long userId, uint id)
-    {
-        _userId = userId;
-        _id = id;
-    }
-
-    public override string ToString() => _userId + ":" + _id;
+    public override string ToString() => m_userID + ":" + m_id;
 }
 
 public class ZDO
@@ -39,7 +31,7 @@ public class ZDO
     public ZDO(long owner)
     {
         _owner = owner;
-        m_uid = new ZDOID(owner, ++s_nextId);
+        m_uid = new ZDOID { m_userID = owner, m_id = ++s_nextId };
     }
 
     public long GetOwner() => _owner;
@@ -110,7 +102,6 @@ public class MessageHud
 {
     public enum MessageType
     {
-        TopLeft = 1,
         Center = 2
     }
 }
@@ -143,7 +134,7 @@ public class Character : MonoBehaviour
 
     public bool IsTamed() => m_tamed;
 
-    /// <summary>The game keeps its interiors (dungeons) far above the world.</summary>
+    // The game keeps its interiors far above the world.
     public bool InInterior() => transform.position.y > 3000f;
 
     public bool IsSwimming() => m_swimming;
@@ -200,7 +191,6 @@ public class Player : Humanoid
 
     public override void Message(MessageHud.MessageType type, string msg) => Console.WriteLine($"[{name} sees] {msg}");
 
-    /// <summary>The player arrives once the area around the target has loaded.</summary>
     public bool TeleportTo(Vector3 pos)
     {
         if (IsTeleporting())
@@ -266,7 +256,6 @@ public class BaseAI : MonoBehaviour
         return m_patrolPoint != null;
     }
 
-    /// <summary>Tames take the nearest wild creature in view; wild ones here are peaceful.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected Character FindEnemy()
     {
@@ -281,7 +270,6 @@ public class BaseAI : MonoBehaviour
             .FirstOrDefault();
     }
 
-    /// <summary>Walks round its patrol point; without one it stands.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected void IdleMovement(float dt)
     {
@@ -364,7 +352,6 @@ public class Tameable : MonoBehaviour
 
     public string GetHoverName() => name;
 
-    /// <summary>E on a tamed, commandable creature: it follows the user, or stays if it was following.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool Interact(Humanoid user, bool hold, bool alt)
     {
@@ -375,14 +362,7 @@ public class Tameable : MonoBehaviour
 
         bool follow = m_monsterAI.GetFollowTarget() == null;
         m_monsterAI.SetFollowTarget(follow ? user.gameObject : null);
-        if (follow)
-        {
-            m_monsterAI.ResetPatrolPoint();
-        }
-        else
-        {
-            m_monsterAI.SetPatrolPoint();
-        }
+        m_monsterAI.SetPatrolPoint();
 
         m_nview.GetZDO().Set(ZDOVars.s_follow, follow ? user.name : "");
         user.Message(MessageHud.MessageType.Center, name + (follow ? " follows you" : " stays"));
@@ -496,14 +476,12 @@ public static class World
         return player;
     }
 
-    /// <summary>From now on this machine plays as that player's client.</summary>
     public static void PlayAs(Player player)
     {
         Player.m_localPlayer = player;
         ZNet.LocalId = player.GetComponent<ZNetView>().GetZDO().GetOwner();
     }
 
-    /// <summary>A tameable creature with a saddle and an animator; its patrol point is where it spawned.</summary>
     public static Tameable AddCreature(string name, float x, float z, bool tamed)
     {
         GameObject gameObject = Spawn(name, x, z);

@@ -38,8 +38,8 @@ namespace ImprovedTames
         }
 
         /// <summary>
-        /// Moves the tame to the spot (on the ship's deck when ship is set), facing the player; the client
-        /// that moves it takes ownership of it first.
+        /// Moves the tame to the spot (on the ship's deck when ship is set); the client that moves it takes
+        /// ownership of it first.
         /// </summary>
         public static void Teleport(Character tame, ZNetView nview, Vector3 spot, Ship ship, Vector3 playerPos)
         {
@@ -49,7 +49,6 @@ namespace ImprovedTames
             }
 
             tame.transform.position = spot;
-            tame.transform.LookAt(new Vector3(playerPos.x, spot.y, playerPos.z));
         }
 
         private static bool IsFree(Vector3 spot, Character tame)
