@@ -168,7 +168,7 @@ namespace BepInEx.Configuration
         public override object Clamp(object value) => _min.CompareTo(value) > 0 ? _min : _max.CompareTo(value) < 0 ? _max : value;
     }
 
-    /// <summary>A main key and its modifiers, written "F + LeftShift"; down in the frame they are all pressed.</summary>
+    /// <summary>A key and its modifiers, written "F + LeftShift"; down in the frame they are all pressed.</summary>
     public struct KeyboardShortcut
     {
         public static readonly KeyboardShortcut Empty = new KeyboardShortcut();
@@ -182,6 +182,6 @@ namespace BepInEx.Configuration
             return new KeyboardShortcut { _keys = keys };
         }
 
-        public bool IsDown() => _keys != null && _keys.Length > 0 && _keys[0] != KeyCode.None && Input.GetKeyDown(_keys[0]) && _keys.All(Input.GetKey);
+        public bool IsDown() => _keys?.Length > 0 && _keys.All(Input.GetKey);
     }
 }

@@ -25,7 +25,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_components = new List<Component>();
 
-        private bool _active = true;
+        internal bool m_active = true;
 
         public GameObject(string name)
         {
@@ -36,13 +36,11 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        public bool activeSelf => _active;
-
         /// <summary>Components added while the object is inactive wake when it is activated, as a prefab's do.</summary>
         public T AddComponent<T>() where T : Component, new()
         {
             T component = Attach(new T());
-            if (_active)
+            if (m_active)
             {
                 Engine.Call(component, "Awake");
             }
@@ -52,12 +50,12 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
-            bool waking = value && !_active;
-            _active = value;
-            foreach (Component component in waking ? m_components.ToList() : new List<Component>())
+            if (value && !m_active)
             {
-                Engine.Call(component, "Awake");
+                m_components.ForEach(component => Engine.Call(component, "Awake"));
             }
+
+            m_active = value;
         }
 
         public T GetComponent<T>() => m_components.OfType<T>().FirstOrDefault();
@@ -115,7 +113,7 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            foreach (Component component in Objects.Where(o => o.activeSelf).ToList().SelectMany(o => o.m_components.ToList()))
+            foreach (Component component in Objects.Where(o => o.m_active).ToList().SelectMany(o => o.m_components.ToList()))
             {
                 Call(component, "Update");
             }
@@ -146,8 +144,6 @@ namespace UnityEngine
     public static class Input
     {
         public static bool GetKey(KeyCode key) => Engine.Pressed.Contains(key);
-
-        public static bool GetKeyDown(KeyCode key) => Engine.Pressed.Contains(key);
     }
 
     public enum KeyCode
@@ -181,8 +177,6 @@ namespace UnityEngine
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
 
-        public Vector3 normalized => magnitude > 0f ? this * (1f / magnitude) : this;
-
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -195,7 +189,7 @@ namespace UnityEngine
         {
             Vector3 toTarget = target - current;
 
-            return toTarget.magnitude <= maxDistanceDelta ? target : current + toTarget.normalized * maxDistanceDelta;
+            return toTarget.magnitude <= maxDistanceDelta ? target : current + toTarget * (maxDistanceDelta / toTarget.magnitude);
         }
 
         public override string ToString() => $"({x:0.0}, {y:0.0}, {z:0.0})";
@@ -215,7 +209,7 @@ namespace UnityEngine
 
     public enum AnimatorControllerParameterType
     {
-        Float = 1, Int = 3, Bool = 4, Trigger = 9
+        Float, Int, Bool, Trigger
     }
 
     public class RuntimeAnimatorController : Object

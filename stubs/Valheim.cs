@@ -428,9 +428,8 @@ public class ItemDrop : MonoBehaviour
 
 public class Ship : MonoBehaviour
 {
-    public static Ship s_localShip;
-
-    public static Ship GetLocalShip() => s_localShip;
+    // No ships sail in this world.
+    public static Ship GetLocalShip() => null;
 }
 
 public static class Utils

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 namespace ImprovedTames
@@ -53,15 +54,7 @@ namespace ImprovedTames
 
         private static bool IsFree(Vector3 spot, Character tame)
         {
-            foreach (Character other in Character.GetAllCharacters())
-            {
-                if (other != tame && Vector3.Distance(other.transform.position, spot) < ClearRadius)
-                {
-                    return false;
-                }
-            }
-
-            return true;
+            return Character.GetAllCharacters().All(other => other == tame || Vector3.Distance(other.transform.position, spot) >= ClearRadius);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace ImprovedTames
                 ZNetView nview = tame.GetComponent<ZNetView>();
                 Vector3 spot;
                 Ship ship;
-                if (nview == null || !nview.IsValid() || !TamePlacement.TryFindSpot(player, tame, moved, out spot, out ship))
+                if (!nview.IsValid() || !TamePlacement.TryFindSpot(player, tame, moved, out spot, out ship))
                 {
                     TameCatchUp.LogDebug($"No room to take tame {tame.GetZDOID()} through the portal");
 

@@ -2,18 +2,16 @@ namespace ImprovedTames.Logic
 {
     internal struct CatchUpSettings
     {
+        public readonly float CatchUpDistance;
+        public readonly float StuckDistance;
+        public readonly float StuckSeconds;
+
         public CatchUpSettings(float catchUpDistance, float stuckDistance, float stuckSeconds)
         {
             CatchUpDistance = catchUpDistance;
             StuckDistance = stuckDistance;
             StuckSeconds = stuckSeconds;
         }
-
-        public float CatchUpDistance { get; }
-
-        public float StuckDistance { get; }
-
-        public float StuckSeconds { get; }
     }
 
     /// <summary>
