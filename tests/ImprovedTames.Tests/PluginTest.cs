@@ -16,18 +16,29 @@ namespace ImprovedTames.Tests
         private readonly StringWriter _output = new StringWriter();
         private ImprovedTamesPlugin _plugin;
 
+        protected Player Alice { get; private set; }
+
         protected string Output => _output.ToString();
 
-        protected Player Start(string config = "")
+        protected void Start(string config = "")
         {
             Paths.ConfigPath = Directory.CreateTempSubdirectory().FullName;
             File.WriteAllText(Path.Combine(Paths.ConfigPath, "com.altalix.improvedtames.cfg"), config);
             Console.SetOut(_output);
-            Player alice = World.AddPlayer("Alice", 0f, 0f);
+            Alice = World.AddPlayer("Alice", 0f, 0f);
             _plugin = new GameObject("BepInEx_Manager").AddComponent<ImprovedTamesPlugin>();
-
-            return alice;
         }
+
+        /// <summary>A tame that Alice claims with E, so that it follows her.</summary>
+        protected Tameable Follower(string name, float x)
+        {
+            Tameable tame = World.AddCreature(name, x, 0f, true);
+            tame.Interact(Alice, false, false);
+
+            return tame;
+        }
+
+        protected static float Distance(Component a, Component b) => Vector3.Distance(a.transform.position, b.transform.position);
 
         protected static void Run(float seconds)
         {

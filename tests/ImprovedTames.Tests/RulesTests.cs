@@ -34,7 +34,7 @@ namespace ImprovedTames.Tests
         }
 
         [Fact]
-        public void TrackerCatchesUpFarOrStuckTamesAndWaitsOutAPause()
+        public void TrackerCatchesUpFarOrStuckTamesUnlessTheyMoveComeCloseOrArePaused()
         {
             CatchUpSettings settings = new CatchUpSettings(30f, 8f, 4f);
             CatchUpTracker tracker = new CatchUpTracker();
@@ -45,25 +45,17 @@ namespace ImprovedTames.Tests
             Assert.False(tracker.Update(3f, 10f, 0f, 0f, 0.5f, settings));
             Assert.True(tracker.Update(4f, 10f, 0f, 0f, 0.5f, settings));
 
-            tracker.Pause(4f, 2f);
-            Assert.False(tracker.Update(5f, 50f, 0f, 0f, 0f, settings));
-            Assert.True(tracker.Update(6f, 50f, 0f, 0f, 0f, settings));
-        }
+            Assert.False(tracker.Update(5f, 10f, 0f, 0f, 2f, settings));
+            Assert.False(tracker.Update(8f, 10f, 0f, 0f, 2f, settings));
+            Assert.True(tracker.Update(9f, 10f, 0f, 0f, 2f, settings));
 
-        [Fact]
-        public void ProgressOrComingCloseRestartsTheStuckTime()
-        {
-            CatchUpSettings settings = new CatchUpSettings(30f, 8f, 4f);
-            CatchUpTracker tracker = new CatchUpTracker();
+            tracker.Update(10f, 5f, 0f, 0f, 2f, settings);
+            Assert.False(tracker.Update(11f, 10f, 0f, 0f, 2f, settings));
+            Assert.False(tracker.Update(14f, 10f, 0f, 0f, 2f, settings));
 
-            tracker.Update(0f, 10f, 0f, 0f, 0f, settings);
-            Assert.False(tracker.Update(3f, 10f, 0f, 0f, 2f, settings));
-            Assert.False(tracker.Update(6f, 10f, 0f, 0f, 2f, settings));
-            Assert.True(tracker.Update(7f, 10f, 0f, 0f, 2f, settings));
-
-            tracker.Update(8f, 5f, 0f, 0f, 2f, settings);
-            Assert.False(tracker.Update(9f, 10f, 0f, 0f, 2f, settings));
-            Assert.False(tracker.Update(12f, 10f, 0f, 0f, 2f, settings));
+            tracker.Pause(14f, 2f);
+            Assert.False(tracker.Update(15f, 50f, 0f, 0f, 2f, settings));
+            Assert.True(tracker.Update(16f, 50f, 0f, 0f, 2f, settings));
         }
     }
 }
