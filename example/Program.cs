@@ -68,6 +68,9 @@ void Run(string[] words)
         case "press":
             Engine.Press(Enum.Parse<KeyCode>(words[1], true));
             break;
+        case "follow":
+            Find(words[1]).GetComponent<MonsterAI>().SetFollowTarget(Find(words[2]).gameObject);
+            break;
         case "stuck":
             Find(words[1]).GetBaseAI().m_stuck = true;
             break;
