@@ -1,5 +1,4 @@
 using ImprovedTames.Logic;
-using Jotunn.Utils;
 using UnityEngine;
 
 namespace ImprovedTames
@@ -23,27 +22,25 @@ namespace ImprovedTames
                 return;
             }
 
-            Tameable tame = __instance;
-
             nview.Register<string, ZDOID>(ClaimRpc, (sender, name, playerId) =>
             {
                 if (IsSentBy(FindPlayer(playerId), sender))
                 {
-                    OnClaim(tame, nview, name, playerId);
+                    OnClaim(__instance, nview, name, playerId);
                 }
             });
             nview.Register<string, ZDOID, int>(SetModeRpc, (sender, name, playerId, mode) =>
             {
                 if (IsSentBy(FindPlayer(playerId), sender))
                 {
-                    OnSetMode(tame, nview, name, playerId, mode);
+                    OnSetMode(__instance, nview, name, playerId, mode);
                 }
             });
             nview.Register<string>(ReleaseRpc, (sender, name) =>
             {
                 if (IsSentBy(FindPlayer(name), sender))
                 {
-                    OnRelease(tame, nview, name);
+                    OnRelease(__instance, nview, name);
                 }
             });
         }
